@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using HighWayIot.Config;
+using HighWayIot.Log4net;
+using HighWayIot.Plc;
+using HighWayIot.Repository.service;
+using Talberio.Scada.Model.domain;
+
+namespace Talberio.Scada.Business
+{
+    /// <summary>
+    /// 入库完成处理：轮询各仓库PLC的入库完成货道，完成该货道执行中的入库任务
+    /// </summary>
+    public sealed class InStoreTaskHandle
+    {
+        private static readonly Lazy<InStoreTaskHandle> lazy = new Lazy<InStoreTaskHandle>(() => new InStoreTaskHandle());
+
+        public static InStoreTaskHandle Instance
+        {
+            get { return lazy.Value; }
+        }
+
+        public delegate Task RefreshShellStock();
+        public event RefreshShellStock RefreshShellStockEvent;
+
+        public delegate Task RefreshLinerStock();
+        public event RefreshLinerStock RefreshLinerStockEvent;
+
+        public delegate void SpaceCapacityAlarm(string storeCode, string spaceName);
+        public event SpaceCapacityAlarm SpaceCapacityAlarmEvent;
+
+        private AppConfig appConfig = AppConfig.Instance;
+        private PlcConfig plcConfig = PlcConfig.Instance;
+        private LogHelper logHelper = LogHelper.Instance;
+        private PlcPool plcPool = PlcPool.Instance;
+        private InStoreBusiness inStoreBusiness = InStoreBusiness.Instance;
+        private IRealTaskInfoService taskInfoService = RegisterServices.Instance.GetService<IRealTaskInfoService>();
+        private IBaseSpaceInfoService spaceInfoService = RegisterServices.Instance.GetService<IBaseSpaceInfoService>();
+        private IBaseSpaceDetailService spaceDetailService = RegisterServices.Instance.GetService<IBaseSpaceDetailService>();
+        private readonly object locker = new object();
+
+        private InStoreTaskHandle() { }
+
+        /// <summary>
+        /// 每秒轮询一次
+        /// </summary>
+        public void Start()
+        {
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    HandleTask();
+                    await Task.Delay(1000);
+                }
+            });
+        }
+
+        /// <summary>
+        /// 读取各仓库PLC的入库完成货道号，完成该货道执行中的入库任务后将地址复位为0
+        /// </summary>
+        public void HandleTask()
+        {
+            foreach (KeyValuePair<string, IPlc> item in plcPool.GetAll())
+            {
+                try
+                {
+                    int spaceNo = item.Value.readInt32ByAddress(plcConfig.in_store_finish);
+                    if (spaceNo <= 0)
+                    {
+                        continue;
+                    }
+                    BaseSpaceInfo spaceInfo = spaceInfoService.GetSpaceInfosByStoreCode(item.Key).FirstOrDefault(x => x.objId == spaceNo);
+                    RealTaskInfo taskInfo = spaceInfo == null ? null : taskInfoService.GetTaskInfosByTaskStatus(new string[] { item.Key }, 1, 2)
+                        .FirstOrDefault(x => x.spaceCode == spaceInfo.spaceCode);
+                    if (taskInfo != null)
+                    {
+                        FinishTask(taskInfo);
+                    }
+                    else
+                    {
+                        logHelper.Info("仓库" + item.Key + "货道" + spaceNo + "入库完成，但没有执行中的入库任务");
+                    }
+                    item.Value.writeInt32ByAddress(plcConfig.in_store_finish, 0);
+                }
+                catch (Exception ex)
+                {
+                    logHelper.Error("入库完成处理异常", ex);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 完成入库任务：货道库存加1，记录货道明细，任务状态置为完成
+        /// </summary>
+        public void FinishTask(RealTaskInfo taskInfo)
+        {
+            BaseSpaceInfo spaceInfo;
+            lock (locker)
+            {
+                spaceInfo = spaceInfoService.GetSpaceInfoBySpaceCode(taskInfo.storeCode, taskInfo.spaceCode);
+                spaceInfo.spaceStock++;
+                spaceInfoService.UpdateSpaceInfo(spaceInfo);
+                spaceDetailService.AddSpaceDetail(new BaseSpaceDetail
+                {
+                    storeCode = taskInfo.storeCode,
+                    spaceCode = taskInfo.spaceCode,
+                    materialCode = taskInfo.materialCode,
+                    materialType = taskInfo.materialType,
+                    materialName = inStoreBusiness.GetMaterialName(taskInfo.materialType),
+                    createTime = DateTime.Now
+                });
+                taskInfo.taskStatus = 3;
+                taskInfoService.UpdateTaskInfo(taskInfo);
+            }
+
+            if (taskInfo.storeCode == appConfig.shellStoreCode)
+            {
+                RefreshShellStockEvent?.Invoke();
+            }
+            else
+            {
+                RefreshLinerStockEvent?.Invoke();
+            }
+            inStoreBusiness.OnRefreshInStoreTask(taskInfo, true);
+            if (spaceInfo.spaceCapacity - spaceInfo.spaceStock <= 1)
+            {
+                SpaceCapacityAlarmEvent?.Invoke(taskInfo.storeCode, spaceInfo.spaceName);
+            }
+        }
+    }
+}
