@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using HighWayIot.Config;
 using HighWayIot.Log4net;
@@ -40,22 +41,20 @@ namespace Talberio.Scada.Business
         private IBaseSpaceInfoService spaceInfoService = RegisterServices.Instance.GetService<IBaseSpaceInfoService>();
         private IBaseSpaceDetailService spaceDetailService = RegisterServices.Instance.GetService<IBaseSpaceDetailService>();
         private readonly object locker = new object();
+        private Timer timer;
 
         private InStoreTaskHandle() { }
 
         /// <summary>
-        /// 每秒轮询一次
+        /// 轮询：每轮结束1秒后开始下一轮
         /// </summary>
         public void Start()
         {
-            Task.Run(async () =>
+            timer = new Timer(state =>
             {
-                while (true)
-                {
-                    HandleTask();
-                    await Task.Delay(1000);
-                }
-            });
+                HandleTask();
+                timer.Change(1000, Timeout.Infinite);
+            }, null, 1000, Timeout.Infinite);
         }
 
         /// <summary>
@@ -67,29 +66,34 @@ namespace Talberio.Scada.Business
             {
                 try
                 {
-                    int spaceNo = item.Value.readInt32ByAddress(plcConfig.in_store_finish);
-                    if (spaceNo <= 0)
-                    {
-                        continue;
-                    }
-                    BaseSpaceInfo spaceInfo = spaceInfoService.GetSpaceInfosByStoreCode(item.Key).FirstOrDefault(x => x.objId == spaceNo);
-                    RealTaskInfo taskInfo = spaceInfo == null ? null : taskInfoService.GetTaskInfosByTaskStatus(new string[] { item.Key }, 1, 2)
-                        .FirstOrDefault(x => x.spaceCode == spaceInfo.spaceCode);
-                    if (taskInfo != null)
-                    {
-                        FinishTask(taskInfo);
-                    }
-                    else
-                    {
-                        logHelper.Info("仓库" + item.Key + "货道" + spaceNo + "入库完成，但没有执行中的入库任务");
-                    }
-                    item.Value.writeInt32ByAddress(plcConfig.in_store_finish, 0);
+                    FinishTaskByPlc(item.Key, item.Value);
                 }
                 catch (Exception ex)
                 {
                     logHelper.Error("入库完成处理异常", ex);
                 }
             }
+        }
+
+        private void FinishTaskByPlc(string storeCode, IPlc plc)
+        {
+            int spaceNo = plc.readInt32ByAddress(plcConfig.in_store_finish);
+            if (spaceNo <= 0)
+            {
+                return;
+            }
+            BaseSpaceInfo spaceInfo = spaceInfoService.GetSpaceInfosByStoreCode(storeCode).FirstOrDefault(x => x.objId == spaceNo);
+            RealTaskInfo taskInfo = spaceInfo == null ? null : taskInfoService.GetTaskInfosByTaskStatus(new string[] { storeCode }, 1, 2)
+                .FirstOrDefault(x => x.spaceCode == spaceInfo.spaceCode);
+            if (taskInfo != null)
+            {
+                FinishTask(taskInfo);
+            }
+            else
+            {
+                logHelper.Info("仓库" + storeCode + "货道" + spaceNo + "入库完成，但没有执行中的入库任务");
+            }
+            plc.writeInt32ByAddress(plcConfig.in_store_finish, 0);
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using HighWayIot.Config;
 using HighWayIot.Log4net;
@@ -50,6 +51,7 @@ namespace Talberio.Scada.Business
         private IBaseBomInfoService bomInfoService = RegisterServices.Instance.GetService<IBaseBomInfoService>();
         private IExecutePlanInfoService executePlanInfoService = RegisterServices.Instance.GetService<IExecutePlanInfoService>();
         private readonly object locker = new object();
+        private Timer timer;
 
         private OutStoreBusiness() { }
 
@@ -123,18 +125,15 @@ namespace Talberio.Scada.Business
         }
 
         /// <summary>
-        /// 每秒轮询一次
+        /// 轮询：每轮结束1秒后开始下一轮
         /// </summary>
         public void Start()
         {
-            Task.Run(async () =>
+            timer = new Timer(state =>
             {
-                while (true)
-                {
-                    HandleTask();
-                    await Task.Delay(1000);
-                }
-            });
+                HandleTask();
+                timer.Change(1000, Timeout.Infinite);
+            }, null, 1000, Timeout.Infinite);
         }
 
         /// <summary>
