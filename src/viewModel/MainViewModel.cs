@@ -416,6 +416,9 @@ namespace Talberio.Scada.UI.viewModel
         {
             //启动TouchSocket
             touchSocket.StartTouchSocket();
+            //启动出入库任务处理
+            Talberio.Scada.Business.InStoreTaskHandle.Instance.Start();
+            Talberio.Scada.Business.OutStoreBusiness.Instance.Start();
 
             // DispatcherTimer ticks on the UI thread, so the clock and team line update without a
             // worker thread.

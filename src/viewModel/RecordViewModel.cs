@@ -2,13 +2,15 @@ using Talberio.Scada.Model.domain;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using HighWayIot.Log4net;
+using HighWayIot.Repository.service;
+using System;
 using System.Collections.ObjectModel;
 
 namespace Talberio.Scada.UI.viewModel
 {
     /// <summary>
-    /// View model for a user-record list with a search box. Query has an empty body, so the grid
-    /// list is never filled and stays null.
+    /// View model for a user-record list with a search box. Query loads the users matching Search
+    /// (all users when it is empty) into the grid list.
     /// </summary>
     public class RecordViewModel : ViewModelBase
     {
@@ -61,7 +63,14 @@ namespace Talberio.Scada.UI.viewModel
         /// </summary>
         public void Query()
         {
-
+            try
+            {
+                GridModelList = new ObservableCollection<SysUserInfo>(RegisterServices.Instance.GetService<ISysUserInfoService>().GetUserInfos(search));
+            }
+            catch (Exception ex)
+            {
+                logHelper.Error("用户查询异常", ex);
+            }
         }
 
         /// <summary>

@@ -7,7 +7,6 @@ using HighWayIot.Plc;
 using Talberio.Scada.Business;
 using HighWayIot.Config;
 using HighWayIot.Log4net;
-using Talberio.Scada.Model.InStore;
 
 namespace Talberio.Scada.UI.Page.InStoreInfo
 {

@@ -1,4 +1,6 @@
+using Talberio.Scada.Model.domain;
 using Talberio.Scada.UI.viewModel.InventoryInfo;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Talberio.Scada.UI.Page.InventoryInfo
@@ -9,6 +11,17 @@ namespace Talberio.Scada.UI.Page.InventoryInfo
         {
             // No DataContext is set in code, so it comes from the XAML or the parent element.
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// 打开本货道的明细窗口
+        /// </summary>
+        private void SpaceDetail_Click(object sender, RoutedEventArgs e)
+        {
+            // The tile's DataContext is its lane; without one there is nothing to open.
+            BaseSpaceInfo lane = DataContext as BaseSpaceInfo;
+            if (lane == null) return;
+            new SpaceDetailWindow(lane.storeCode, lane.spaceCode).ShowDialog();
         }
     }
 }

@@ -3,7 +3,7 @@ using Talberio.Scada.Model.domain;
 using Talberio.Scada.UI.Page.AssemblyPlan;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using DralaNia.Config;
+using HighWayIot.Config;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

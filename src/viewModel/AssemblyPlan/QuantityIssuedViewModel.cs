@@ -2,7 +2,7 @@ using Talberio.Scada.Business;
 using Talberio.Scada.Model.domain;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using DralaNia.Config;
+using HighWayIot.Config;
 using System;
 using System.Threading.Tasks;
 using System.Windows;

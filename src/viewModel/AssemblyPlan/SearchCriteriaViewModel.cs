@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using DralaNia.Config;
+using HighWayIot.Config;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

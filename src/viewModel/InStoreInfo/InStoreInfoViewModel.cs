@@ -4,7 +4,6 @@ using Talberio.Scada.Business;
 using Talberio.Scada.Model.domain;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Lierda.WPFHelper;
 using LiveCharts;
 using LiveCharts.Wpf;
 using System;
