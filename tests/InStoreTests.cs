@@ -161,6 +161,11 @@ namespace Talberio.Scada.Tests
 
             Assert.Single(inStore.GetInStoreTask());
             Assert.Contains("没有可入库的货道", Assert.Single(logs));
+
+            // the empty-pallet window sends a fixed code, whose material code is 1111111111
+            AddLane(Shell, "XK07", 10, 0, "1111111111");
+            inStore.InStore("1111111111111111111111", Config.shellHikRobotIp);
+            Assert.Equal("XK07", TaskOf(Shell, 1).spaceCode);
         }
 
         [Fact]
