@@ -157,9 +157,7 @@ namespace Talberio.Scada.UI.viewModel.AssemblyPlan
             set
             {
                 planAmount = value;
-                // The notification uses the field name, not "PlanAmount". Bindings to PlanAmount
-                // are therefore not told about changes made through this setter.
-                this.RaisePropertyChanged("planAmount");
+                this.RaisePropertyChanged("PlanAmount");
             }
         }
         public int ComplateAmout
@@ -356,16 +354,14 @@ namespace Talberio.Scada.UI.viewModel.AssemblyPlan
             {
                 AutoSendContent = "自动下发";
             }
-            // This is started without being awaited, so the clearing below can run before or after
-            // the new current plan is filled in. If the clear runs last, the plan header stays
-            // blank even when a running plan exists.
-            RefreshExecutePlanAsync();
+            // The header is cleared first, then refilled with the running plan, if any.
             Application.Current.Dispatcher.Invoke(() =>
             {
                 this.OrderCode = string.Empty;
                 this.PlanCode = string.Empty;
                 this.ProductModel = string.Empty;
             });
+            RefreshExecutePlanAsync();
             
         }
 
