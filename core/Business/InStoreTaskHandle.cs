@@ -1,11 +1,7 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using HighWayIot.Config;
-using HighWayIot.Log4net;
-using HighWayIot.Plc;
 using HighWayIot.Repository.service;
 using Talberio.Scada.Model.domain;
 
@@ -34,8 +30,6 @@ namespace Talberio.Scada.Business
 
         private AppConfig appConfig = AppConfig.Instance;
         private PlcConfig plcConfig = PlcConfig.Instance;
-        private LogHelper logHelper = LogHelper.Instance;
-        private PlcPool plcPool = PlcPool.Instance;
         private InStoreBusiness inStoreBusiness = InStoreBusiness.Instance;
         private IRealTaskInfoService taskInfoService = RegisterServices.Instance.GetService<IRealTaskInfoService>();
         private IBaseSpaceInfoService spaceInfoService = RegisterServices.Instance.GetService<IBaseSpaceInfoService>();
@@ -50,11 +44,7 @@ namespace Talberio.Scada.Business
         /// </summary>
         public void Start()
         {
-            timer = new Timer(state =>
-            {
-                HandleTask();
-                timer.Change(1000, Timeout.Infinite);
-            }, null, 1000, Timeout.Infinite);
+            timer = PlcTaskPolling.Start(HandleTask);
         }
 
         /// <summary>
@@ -62,38 +52,8 @@ namespace Talberio.Scada.Business
         /// </summary>
         public void HandleTask()
         {
-            foreach (KeyValuePair<string, IPlc> item in plcPool.GetAll())
-            {
-                try
-                {
-                    FinishTaskByPlc(item.Key, item.Value);
-                }
-                catch (Exception ex)
-                {
-                    logHelper.Error("入库完成处理异常", ex);
-                }
-            }
-        }
-
-        private void FinishTaskByPlc(string storeCode, IPlc plc)
-        {
-            int spaceNo = plc.readInt32ByAddress(plcConfig.in_store_finish);
-            if (spaceNo <= 0)
-            {
-                return;
-            }
-            BaseSpaceInfo spaceInfo = spaceInfoService.GetSpaceInfosByStoreCode(storeCode).FirstOrDefault(x => x.objId == spaceNo);
-            RealTaskInfo taskInfo = spaceInfo == null ? null : taskInfoService.GetTaskInfosByTaskStatus(new string[] { storeCode }, 1, 2)
-                .FirstOrDefault(x => x.spaceCode == spaceInfo.spaceCode);
-            if (taskInfo != null)
-            {
-                FinishTask(taskInfo);
-            }
-            else
-            {
-                logHelper.Info("仓库" + storeCode + "货道" + spaceNo + "入库完成，但没有执行中的入库任务");
-            }
-            plc.writeInt32ByAddress(plcConfig.in_store_finish, 0);
+            PlcTaskPolling.ForEachStore((storeCode, plc) =>
+                PlcTaskPolling.FinishTaskByPlc(storeCode, plc, plcConfig.in_store_finish, 1, FinishTask), "入库完成处理异常");
         }
 
         /// <summary>

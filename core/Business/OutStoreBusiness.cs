@@ -44,7 +44,6 @@ namespace Talberio.Scada.Business
         private AppConfig appConfig = AppConfig.Instance;
         private PlcConfig plcConfig = PlcConfig.Instance;
         private LogHelper logHelper = LogHelper.Instance;
-        private PlcPool plcPool = PlcPool.Instance;
         private IRealTaskInfoService taskInfoService = RegisterServices.Instance.GetService<IRealTaskInfoService>();
         private IBaseSpaceInfoService spaceInfoService = RegisterServices.Instance.GetService<IBaseSpaceInfoService>();
         private IBaseSpaceDetailService spaceDetailService = RegisterServices.Instance.GetService<IBaseSpaceDetailService>();
@@ -129,11 +128,7 @@ namespace Talberio.Scada.Business
         /// </summary>
         public void Start()
         {
-            timer = new Timer(state =>
-            {
-                HandleTask();
-                timer.Change(1000, Timeout.Infinite);
-            }, null, 1000, Timeout.Infinite);
+            timer = PlcTaskPolling.Start(HandleTask);
         }
 
         /// <summary>
@@ -141,42 +136,14 @@ namespace Talberio.Scada.Business
         /// </summary>
         public void HandleTask()
         {
-            foreach (KeyValuePair<string, IPlc> item in plcPool.GetAll())
+            PlcTaskPolling.ForEachStore((storeCode, plc) =>
             {
-                try
+                lock (locker)
                 {
-                    lock (locker)
-                    {
-                        FinishTaskByPlc(item.Key, item.Value);
-                        DispatchTask(item.Key, item.Value);
-                    }
+                    PlcTaskPolling.FinishTaskByPlc(storeCode, plc, plcConfig.out_store_finish, 2, FinishTask);
+                    DispatchTask(storeCode, plc);
                 }
-                catch (Exception ex)
-                {
-                    logHelper.Error("出库任务处理异常", ex);
-                }
-            }
-        }
-
-        private void FinishTaskByPlc(string storeCode, IPlc plc)
-        {
-            int spaceNo = plc.readInt32ByAddress(plcConfig.out_store_finish);
-            if (spaceNo <= 0)
-            {
-                return;
-            }
-            BaseSpaceInfo spaceInfo = spaceInfoService.GetSpaceInfosByStoreCode(storeCode).FirstOrDefault(x => x.objId == spaceNo);
-            RealTaskInfo taskInfo = spaceInfo == null ? null : taskInfoService.GetTaskInfosByTaskStatus(new string[] { storeCode }, 2, 2)
-                .FirstOrDefault(x => x.spaceCode == spaceInfo.spaceCode);
-            if (taskInfo != null)
-            {
-                FinishTask(taskInfo);
-            }
-            else
-            {
-                logHelper.Info("仓库" + storeCode + "货道" + spaceNo + "出库完成，但没有执行中的出库任务");
-            }
-            plc.writeInt32ByAddress(plcConfig.out_store_finish, 0);
+            }, "出库任务处理异常");
         }
 
         /// <summary>
