@@ -108,16 +108,22 @@ namespace Talberio.Scada.Tests
             plans.PlanTransmitByProductPlan("PP1", 2);
             plans.ExecutePlanInfo_NextPass(ExecutePlans()[0].executePlanCode, null);
             List<string> scans = new List<string>();
+            List<string> dispatched = new List<string>();
             int stockRefreshes = 0;
             OutStoreBusiness.RefreshScanMateriaCode onScan = (code, name, space, store) => scans.Add(code + "|" + space + "|" + store);
             OutStoreBusiness.RefreshStoreStock onStock = () => { stockRefreshes++; return Task.CompletedTask; };
+            OutStoreBusiness.RefreshOutStoreTask onTask = task => dispatched.Add(task.taskStatus + "|" + task.materialCode);
             outStore.RefreshScanMateriaCodeEvent += onScan;
             outStore.RefreshStoreStockEvent += onStock;
+            outStore.RefreshOutStoreTaskEvent += onTask;
             try
             {
                 outStore.HandleTask();
                 Assert.Equal(laneNo, PlcOf(Shell).readInt32ByAddress(Plc.out_store_space));
-                Assert.Single(outStore.GetOutStoreTask(), x => x.storeCode == Shell && x.taskStatus == 2 && x.spaceCode == "XK03");
+                // the executing task shows the barcode of the lane's oldest item, the one that goes out
+                Assert.Single(outStore.GetOutStoreTask(), x => x.storeCode == Shell && x.taskStatus == 2 && x.spaceCode == "XK03"
+                    && x.materialCode == Barcode("S000000001", 1));
+                Assert.Equal(new[] { "2|" + Barcode("S000000001", 1) }, dispatched);
                 Assert.All(outStore.GetOutStoreTask().Where(x => x.storeCode == Liner), x => Assert.Equal(1, x.taskStatus));
 
                 outStore.HandleTask();
@@ -130,6 +136,7 @@ namespace Talberio.Scada.Tests
             {
                 outStore.RefreshScanMateriaCodeEvent -= onScan;
                 outStore.RefreshStoreStockEvent -= onStock;
+                outStore.RefreshOutStoreTaskEvent -= onTask;
             }
 
             Assert.Equal(1, Lane(Shell, "XK03").spaceStock);
@@ -143,13 +150,14 @@ namespace Talberio.Scada.Tests
         }
 
         [Fact]
-        public void OutOneItem_OnlyFromALaneWithStockAndNoOutStoreLock()
+        public void OutOneItem_OnlyFromALaneWithStockLeftOverItsOpenTasksAndNoOutStoreLock()
         {
             AddLane(Liner, "ND01", 10, 1, "L000000001");
             AddLane(Liner, "ND02", 10, 0, "L000000001");
             AddLane(Liner, "ND03", 10, 3, "L000000001", outFlag: 1);
 
             Assert.True(outStore.OutOnlyOneBySpaceCode(Liner, "ND01"));
+            Assert.False(outStore.OutOnlyOneBySpaceCode(Liner, "ND01"));
             Assert.False(outStore.OutOnlyOneBySpaceCode(Liner, "ND02"));
             Assert.False(outStore.OutOnlyOneBySpaceCode(Liner, "ND03"));
             Assert.False(outStore.OutOnlyOneBySpaceCode(Liner, "ND99"));
@@ -207,6 +215,7 @@ namespace Talberio.Scada.Tests
             Assert.True(plans.ExecutePlanInfo_Delete(c));
             Assert.Equal(new[] { a, b }, ExecutePlans().Select(x => x.executePlanCode));
 
+            List<ExecutePlanInfo> page = ExecutePlans();
             List<int> flags = new List<int>();
             OutStoreBusiness.RefreshAssemblyPlanInit onInit = flag => flags.Add(flag);
             outStore.RefreshAssemblyPlanInitEvent += onInit;
@@ -214,7 +223,10 @@ namespace Talberio.Scada.Tests
             {
                 Assert.True(outStore.UpdatePlanInfo(a));
                 Assert.Equal((1, 1), (ExecutePlans()[0].completeAmount, ExecutePlans()[0].executeStatus));
-                Assert.Empty(flags);
+                Assert.Equal(new[] { 2 }, flags);
+                // the page's rows were read before that count: a move changes the order only
+                Assert.True(plans.ExecutePlanInfo_MoveDown(page, a));
+                Assert.Equal((a, 1), (ExecutePlans()[1].executePlanCode, ExecutePlans()[1].completeAmount));
                 Assert.True(outStore.UpdatePlanInfo(a));
                 Assert.False(outStore.UpdatePlanInfo("NONE"));
             }
@@ -222,10 +234,10 @@ namespace Talberio.Scada.Tests
             {
                 outStore.RefreshAssemblyPlanInitEvent -= onInit;
             }
-            ExecutePlanInfo closed = ExecutePlans()[0];
+            ExecutePlanInfo closed = ExecutePlans()[1];
             Assert.Equal((2, 3), (closed.completeAmount, closed.executeStatus));
             Assert.NotNull(closed.endTime);
-            Assert.Equal(new[] { 2 }, flags);
+            Assert.Equal(new[] { 2, 2 }, flags);
         }
 
         [Fact]

@@ -162,10 +162,16 @@ namespace Talberio.Scada.Tests
             Assert.Single(inStore.GetInStoreTask());
             Assert.Contains("没有可入库的货道", Assert.Single(logs));
 
-            // the empty-pallet window sends a fixed code, whose material code is 1111111111
-            AddLane(Shell, "XK07", 10, 0, "1111111111");
-            inStore.InStore("1111111111111111111111", Config.shellHikRobotIp);
-            Assert.Equal("XK07", TaskOf(Shell, 1).spaceCode);
+            // the empty-pallet window sends a fixed code, whose material code is 1111111111, once per
+            // pallet; the open tasks of a lane count against its room
+            AddLane(Shell, "XK07", 5, 0, "1111111111");
+            AddLane(Shell, "XK08", 5, 0, "1111111111");
+            for (int i = 0; i < 7; i++)
+            {
+                inStore.InStore("1111111111111111111111", Config.shellHikRobotIp);
+            }
+            var perLane = inStore.GetInStoreTask().GroupBy(x => x.spaceCode).ToDictionary(g => g.Key, g => g.Count());
+            Assert.Equal((5, 2), (perLane["XK07"], perLane["XK08"]));
         }
 
         [Fact]

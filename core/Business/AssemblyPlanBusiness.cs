@@ -116,10 +116,8 @@ namespace Talberio.Scada.Business
 
         private bool SwapExecuteOrder(ExecutePlanInfo planInfo, ExecutePlanInfo otherPlanInfo)
         {
-            int executeOrder = planInfo.executeOrder;
-            planInfo.executeOrder = otherPlanInfo.executeOrder;
-            otherPlanInfo.executeOrder = executeOrder;
-            bool result = executePlanInfoService.UpdateExecutePlanInfo(planInfo) && executePlanInfoService.UpdateExecutePlanInfo(otherPlanInfo);
+            bool result = executePlanInfoService.UpdateExecuteOrder(planInfo.executePlanCode, otherPlanInfo.executeOrder)
+                && executePlanInfoService.UpdateExecuteOrder(otherPlanInfo.executePlanCode, planInfo.executeOrder);
             GetEexecutePlanInfosByProductLineCode();
             return result;
         }

@@ -41,7 +41,7 @@ namespace Talberio.Scada.Business
         private InStoreBusiness() { }
 
         /// <summary>
-        /// 扫码入库：按扫码器确定仓库，条码第8位起10位为物料编码，选该物料可入的最满货道
+        /// 扫码入库：按扫码器确定仓库，条码第8位起10位为物料编码，选该物料可入的最满货道（库存加未完成的入库任务）
         /// </summary>
         public void InStore(string code, string ip)
         {
@@ -49,9 +49,11 @@ namespace Talberio.Scada.Business
             {
                 string storeCode = ip == appConfig.shellHikRobotIp ? appConfig.shellStoreCode : appConfig.linerStoreCode;
                 string materialCode = code.Substring(7, 10);
+                List<RealTaskInfo> openTasks = GetInStoreTask();
+                Func<BaseSpaceInfo, int> load = x => x.spaceStock + openTasks.Count(t => t.storeCode == x.storeCode && t.spaceCode == x.spaceCode);
                 BaseSpaceInfo spaceInfo = spaceInfoService.GetSpaceInfosByStoreCode(storeCode)
-                    .Where(x => x.HoldsMaterial(materialCode) && x.spaceStock < x.spaceCapacity && x.inStoreFlag == 0 && x.unusualFlag == 0)
-                    .OrderByDescending(x => x.spaceStock)
+                    .Where(x => x.HoldsMaterial(materialCode) && load(x) < x.spaceCapacity && x.inStoreFlag == 0 && x.unusualFlag == 0)
+                    .OrderByDescending(load)
                     .FirstOrDefault();
                 if (spaceInfo == null)
                 {

@@ -68,12 +68,12 @@ namespace Talberio.Scada.Business
         }
 
         /// <summary>
-        /// 货道单个出库：货道有库存且未锁定出库时生成一个出库任务
+        /// 货道单个出库：货道库存多于其未完成的出库任务且未锁定出库时生成一个出库任务
         /// </summary>
         public bool OutOnlyOneBySpaceCode(string storeCode, string spaceCode)
         {
             BaseSpaceInfo spaceInfo = spaceInfoService.GetSpaceInfoBySpaceCode(storeCode, spaceCode);
-            if (spaceInfo == null || spaceInfo.spaceStock <= 0 || spaceInfo.outStoreFlag != 0)
+            if (spaceInfo == null || spaceInfo.spaceStock <= GetOutStoreTask().Count(x => x.storeCode == storeCode && x.spaceCode == spaceCode) || spaceInfo.outStoreFlag != 0)
             {
                 return false;
             }
@@ -147,7 +147,7 @@ namespace Talberio.Scada.Business
         }
 
         /// <summary>
-        /// 仓库没有执行中的出库任务时，为最早的等待任务选货道（任务自带的货道，或放该物料、有库存、未锁定出库且无异常的货道）并下发PLC
+        /// 仓库没有执行中的出库任务时，为最早的等待任务选货道（任务自带的货道，或放该物料、有库存、未锁定出库且无异常的货道）并下发PLC，任务记下将出库的最早物料条码
         /// </summary>
         private void DispatchTask(string storeCode, IPlc plc)
         {
@@ -169,9 +169,12 @@ namespace Talberio.Scada.Business
             {
                 return;
             }
+            BaseSpaceDetail spaceDetail = spaceDetailService.GetSpaceDetails(storeCode, spaceInfo.spaceCode).FirstOrDefault();
             taskInfo.spaceCode = spaceInfo.spaceCode;
+            taskInfo.materialCode = spaceDetail == null ? taskInfo.materialCode : spaceDetail.materialCode;
             taskInfo.taskStatus = 2;
             taskInfoService.UpdateTaskInfo(taskInfo);
+            RefreshOutStoreTaskEvent?.Invoke(taskInfo);
             PrintLog("出库任务" + taskInfo.taskCode + "下发货道" + spaceInfo.spaceName);
         }
 
@@ -231,7 +234,7 @@ namespace Talberio.Scada.Business
         }
 
         /// <summary>
-        /// 执行计划完成数量加1，达到计划数量时计划完成
+        /// 执行计划完成数量加1，达到计划数量时计划完成；每次都通知装配计划界面刷新
         /// </summary>
         public bool UpdatePlanInfo(string planCode)
         {
@@ -248,10 +251,7 @@ namespace Talberio.Scada.Business
                 planInfo.endTime = DateTime.Now;
             }
             bool result = executePlanInfoService.UpdateExecutePlanInfo(planInfo);
-            if (isComplete)
-            {
-                NotifyAssemblyPlanInit();
-            }
+            NotifyAssemblyPlanInit();
             return result;
         }
 

@@ -16,6 +16,11 @@ namespace HighWayIot.Repository.service
 
         bool UpdateExecutePlanInfo(ExecutePlanInfo planInfo);
 
+        /// <summary>
+        /// 只改执行顺序，完成数量与状态保持库中的值
+        /// </summary>
+        bool UpdateExecuteOrder(string executePlanCode, int executeOrder);
+
         bool DeleteExecutePlanInfoByCode(string executePlanCode);
 
         /// <summary>

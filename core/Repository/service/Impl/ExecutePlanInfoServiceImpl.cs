@@ -49,6 +49,15 @@ namespace HighWayIot.Repository.service.Impl
             }
         }
 
+        public bool UpdateExecuteOrder(string executePlanCode, int executeOrder)
+        {
+            using (SqliteConnection connection = SqliteContext.Instance.GetConnection())
+            {
+                return connection.Execute(
+                    "UPDATE EXECUTE_PLAN_INFO SET EXECUTE_ORDER = @executeOrder WHERE EXECUTE_PLAN_CODE = @executePlanCode", new { executePlanCode, executeOrder }) > 0;
+            }
+        }
+
         public bool DeleteExecutePlanInfoByCode(string executePlanCode)
         {
             using (SqliteConnection connection = SqliteContext.Instance.GetConnection())
