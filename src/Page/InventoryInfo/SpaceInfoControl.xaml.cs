@@ -1,3 +1,4 @@
+using Talberio.Scada.Business;
 using Talberio.Scada.Model.domain;
 using Talberio.Scada.UI.viewModel.InventoryInfo;
 using System.Windows;
@@ -21,7 +22,9 @@ namespace Talberio.Scada.UI.Page.InventoryInfo
             // The tile's DataContext is its lane; without one there is nothing to open.
             BaseSpaceInfo lane = DataContext as BaseSpaceInfo;
             if (lane == null) return;
-            new SpaceDetailWindow(lane.storeCode, lane.spaceCode).ShowDialog();
+            SpaceDetailWindow window = new SpaceDetailWindow(lane.storeCode, lane.spaceCode);
+            InventoryInfoBusiness.Instance.GetBaseSpaceDetails(lane.storeCode, lane.spaceCode);
+            window.ShowDialog();
         }
     }
 }

@@ -271,15 +271,18 @@ namespace Talberio.Scada.UI.viewModel.AssemblyPlan
         public void DeletePlan(object obj)
         {
             string planCode = obj as string;
-            // On success, the header fields are cleared no matter which plan was deleted,
-            // including one that was not running.
+            // On success, the header fields are cleared only when the deleted plan is the one
+            // they show.
             var flag = assemblyPlanBusiness.ExecutePlanInfo_Delete(planCode);
             if (flag)
             {
-                this.OrderCode = string.Empty;
-                this.PlanCode = string.Empty;
-                this.ProductModel = string.Empty;
-                this.BeginTime = string.Empty;
+                if (planCode == this.PlanCode)
+                {
+                    this.OrderCode = string.Empty;
+                    this.PlanCode = string.Empty;
+                    this.ProductModel = string.Empty;
+                    this.BeginTime = string.Empty;
+                }
                 MessageBox.Show("执行计划删除成功", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
             }
             else

@@ -64,10 +64,10 @@ namespace Talberio.Scada.UI.viewModel.InStoreInfo
 			inStoreTaskHandle.SpaceCapacityAlarmEvent += async (storeCode, spaceName) =>
 			{
 				AlarmMessage = "货道预警：" + spaceName + "库存即将放满请尽快清理库存";
-				// Blocks the raising thread for 10 seconds before the alert text is cleared. A
+				// The raising thread goes on at once; the alert text is cleared 10 seconds later. A
 				// second alarm within that window overwrites the text, and the first delay clears
 				// it early.
-				Task.Delay(10000).Wait();
+				await Task.Delay(10000);
 				AlarmMessage = string.Empty;
 			};
 			//添加查询命令处理

@@ -290,15 +290,15 @@ namespace Talberio.Scada.UI.viewModel.InventoryInfo
 
         /// <summary>
         /// Shows the newest items of a lane, as many as its current stock count. For example, with
-        /// 5 detail rows and spaceStock 3, the 3 latest by createTime are kept. The grid is left as
-        /// it is when there are no rows or the lane is not found.
+        /// 5 detail rows and spaceStock 3, the 3 latest by createTime are kept. A lane with no rows
+        /// shows an empty grid; the grid is left as it is when the lane is not found.
         /// </summary>
         private void SpaceDetail(object obj)
         {
             string code = obj as string;
             List<BaseSpaceDetail> spaceDetails =inventoryInfoBusiness.GetBaseSpaceDetails(appConfig.shellStoreCode, code);
 
-            if (spaceDetails == null || spaceDetails.Count == 0) return;
+            if (spaceDetails == null) return;
             BaseSpaceInfo baseSpace = inStoreBusiness.getSpaceBySpaceCode(appConfig.shellStoreCode, code);
             if (baseSpace == null) return;
             // Math.Min keeps Take from exceeding the row count; a spaceStock of zero or below
