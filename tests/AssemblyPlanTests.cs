@@ -108,14 +108,11 @@ namespace Talberio.Scada.Tests
             plans.PlanTransmitByProductPlan("PP1", 2);
             plans.ExecutePlanInfo_NextPass(ExecutePlans()[0].executePlanCode, null);
             List<string> scans = new List<string>();
-            List<string> dispatched = new List<string>();
             int stockRefreshes = 0;
             OutStoreBusiness.RefreshScanMateriaCode onScan = (code, name, space, store) => scans.Add(code + "|" + space + "|" + store);
             OutStoreBusiness.RefreshStoreStock onStock = () => { stockRefreshes++; return Task.CompletedTask; };
-            OutStoreBusiness.RefreshOutStoreTask onTask = task => dispatched.Add(task.taskStatus + "|" + task.materialCode);
             outStore.RefreshScanMateriaCodeEvent += onScan;
             outStore.RefreshStoreStockEvent += onStock;
-            outStore.RefreshOutStoreTaskEvent += onTask;
             try
             {
                 outStore.HandleTask();
@@ -123,7 +120,6 @@ namespace Talberio.Scada.Tests
                 // the executing task shows the barcode of the lane's oldest item, the one that goes out
                 Assert.Single(outStore.GetOutStoreTask(), x => x.storeCode == Shell && x.taskStatus == 2 && x.spaceCode == "XK03"
                     && x.materialCode == Barcode("S000000001", 1));
-                Assert.Equal(new[] { "2|" + Barcode("S000000001", 1) }, dispatched);
                 Assert.All(outStore.GetOutStoreTask().Where(x => x.storeCode == Liner), x => Assert.Equal(1, x.taskStatus));
 
                 outStore.HandleTask();
@@ -136,7 +132,6 @@ namespace Talberio.Scada.Tests
             {
                 outStore.RefreshScanMateriaCodeEvent -= onScan;
                 outStore.RefreshStoreStockEvent -= onStock;
-                outStore.RefreshOutStoreTaskEvent -= onTask;
             }
 
             Assert.Equal(1, Lane(Shell, "XK03").spaceStock);

@@ -174,7 +174,6 @@ namespace Talberio.Scada.Business
             taskInfo.materialCode = spaceDetail == null ? taskInfo.materialCode : spaceDetail.materialCode;
             taskInfo.taskStatus = 2;
             taskInfoService.UpdateTaskInfo(taskInfo);
-            RefreshOutStoreTaskEvent?.Invoke(taskInfo);
             PrintLog("出库任务" + taskInfo.taskCode + "下发货道" + spaceInfo.spaceName);
         }
 
