@@ -548,10 +548,9 @@ namespace Talberio.Scada.UI.viewModel
             try
             {
                 Process process = new Process();
-                // The keyboard executable is looked up in the current working directory, not the
-                // system folder. If it is absent, Start throws, and the catch shows the message
-                // box.
-                process.StartInfo.FileName = System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "osk.exe");
+                // The keyboard executable is taken from the system folder. If it is absent, Start
+                // throws, and the catch shows the message box.
+                process.StartInfo.FileName = System.IO.Path.Combine(Environment.SystemDirectory, "osk.exe");
                 // The runas verb only works when UseShellExecute is true. It can raise an
                 // elevation prompt.
                 process.StartInfo.UseShellExecute = true;

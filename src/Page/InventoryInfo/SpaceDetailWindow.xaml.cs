@@ -14,6 +14,7 @@ namespace Talberio.Scada.UI.Page.InventoryInfo
             // Both codes go straight to the view model, and the window keeps no copy of them.
             SpaceDetailViewModel spaceDetailViewModel = new SpaceDetailViewModel(storeCode, spaceCode);
             this.DataContext = spaceDetailViewModel;
+            this.Closed += (sender, e) => spaceDetailViewModel.Cleanup();
         }
     }
 }

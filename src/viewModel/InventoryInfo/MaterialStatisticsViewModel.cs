@@ -181,14 +181,13 @@ namespace Talberio.Scada.UI.viewModel.InventoryInfo
         }
 
         /// <summary>
-        /// Setter raises no change notification, so the chart axis reads these labels only when it
-        /// next binds or redraws.
+        /// Setter raises a change notification, so the chart axis rebinds to each new label list.
         /// </summary>
         List<string> modeTypeList;
         public List<string> ModeTypeList
         {
             get { return modeTypeList; }
-            set { modeTypeList = value; }
+            set { modeTypeList = value; RaisePropertyChanged(() => ModeTypeList); }
         }
 
 

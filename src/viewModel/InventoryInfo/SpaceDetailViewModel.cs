@@ -87,6 +87,14 @@ namespace Talberio.Scada.UI.viewModel.InventoryInfo
             TitleName = "货道明细信息";
         }
         /// <summary>
+        /// 窗口关闭后注销刷新货道详情的事件
+        /// </summary>
+        public override void Cleanup()
+        {
+            inventoryInfoBusiness.RefreshSpaceDetailsEvent -= RefreshSpaceDetails;
+            base.Cleanup();
+        }
+        /// <summary>
         /// 关闭窗口
         /// </summary>
         /// <param name="parameter"></param>
