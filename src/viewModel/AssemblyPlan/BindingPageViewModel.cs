@@ -44,6 +44,7 @@ namespace Talberio.Scada.UI.viewModel.AssemblyPlan
 
         public string msgUIColor;
         private List<string> productionHourList = new List<string>();
+        private readonly object bindingLock = new object();
         private SeriesCollection modelStatistics = new SeriesCollection();
 
         public BindingPageViewModel()
@@ -60,7 +61,7 @@ namespace Talberio.Scada.UI.viewModel.AssemblyPlan
         /// <summary>
         /// This runs on the scanner event thread and moves the work to the thread pool so the scan
         /// source is not blocked. Property setters raise PropertyChanged from that background
-        /// thread.
+        /// thread. Bindings run one at a time, so a shell scanned twice gets one record.
         /// </summary>
         public void ReceiveCodeAndBinding(string shellCode, string linerCode)
         {
@@ -70,7 +71,10 @@ namespace Talberio.Scada.UI.viewModel.AssemblyPlan
                 // check appear on screen.
                 RefreshCode(shellCode, 1);
                 RefreshCode(linerCode, 2);
-                BindingCode(shellCode, linerCode);
+                lock (bindingLock)
+                {
+                    BindingCode(shellCode, linerCode);
+                }
             });
         }
         #endregion
@@ -187,8 +191,8 @@ namespace Talberio.Scada.UI.viewModel.AssemblyPlan
             try
             {
                 // This blocks on .Result inside an async void method. Any failure, including an
-                // empty or unavailable service, is swallowed by the empty catch, which leaves the
-                // previous chart in place.
+                // empty or unavailable service, is logged by the catch, which leaves the previous
+                // chart in place.
                 List<CodeBindCharts> listCharts = _codeBindingRecordServices.QueryCharts().Result;
                 if(listCharts != null && listCharts.Count > 0)
                 {
@@ -238,9 +242,9 @@ namespace Talberio.Scada.UI.viewModel.AssemblyPlan
                     
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                logHelper.Error("加载统计数据异常", ex);
             }
         }
         /// <summary>
@@ -313,7 +317,7 @@ namespace Talberio.Scada.UI.viewModel.AssemblyPlan
                 {
                     //绑定失败
                     speechStr.SpeakAsync(CodeTail(code1) + "扫码失败");
-                    RefreshAndWriteLog("条码位数不对,扫描错误");
+                    RefreshAndWriteLog("条码位数不对,扫描错误", true);
                     return;
                 }
 
@@ -377,7 +381,7 @@ namespace Talberio.Scada.UI.viewModel.AssemblyPlan
                 }
                 else
                 {
-                    RefreshAndWriteLog("箱体码：" + code1 + "与SN码：" + code2 + " 绑定失败");
+                    RefreshAndWriteLog("箱体码：" + code1 + "与SN码：" + code2 + " 绑定失败", true);
                     speechStr.SpeakAsync(code2.Substring(18) + "绑定失败");
                 }
             }

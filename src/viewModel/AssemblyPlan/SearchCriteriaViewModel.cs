@@ -53,8 +53,12 @@ namespace Talberio.Scada.UI.viewModel.AssemblyPlan
             string searchItems = string.Empty;
             foreach (string item in list)
             {
-                // Every item gets a trailing '%', so "a" and "b" give "a%b%". An item containing
-                // '%' comes back as two entries.
+                // Every non-empty item gets a trailing '%', so "a", "b" and "" give "a%b%". An item
+                // containing '%' comes back as two entries.
+                if (string.IsNullOrEmpty(item))
+                {
+                    continue;
+                }
                 searchItems = searchItems + item.ToString() + '%';
             }
             appConfig.searchItems = string.Empty;
@@ -80,8 +84,8 @@ namespace Talberio.Scada.UI.viewModel.AssemblyPlan
             Configurations = new ObservableCollection<string>();
 
             string searchItems = appConfig.searchItems;
-            // Empty segments are kept, so the trailing '%' written on save yields a final empty
-            // entry here, unlike the plan screen's loader.
+            // Empty segments are kept, so the trailing '%' written on save yields one final empty
+            // entry here (left for a new filter), unlike the plan screen's loader.
             string[] searchs = searchItems.Split('%');
             foreach (string s in searchs)
             {

@@ -238,7 +238,7 @@ namespace Talberio.Scada.UI.viewModel.InStoreInfo
 			{
 				try
 				{
-					string logMessage = DateTime.Now.ToString("HH:mm:ss.ss") + " ==> " + message;
+					string logMessage = DateTime.Now.ToString("HH:mm:ss.fff") + " ==> " + message;
 					// 仅在有日志输出时刷新绑定
 					lock (listItems)
 					{
@@ -250,7 +250,7 @@ namespace Talberio.Scada.UI.viewModel.InStoreInfo
 						}
 
 						// 预先排序数据  
-						var orderedList = listItems.OrderByDescending(x => x).ToList();
+						var orderedList = listItems.Reverse().ToList();
 						// 一次性更新 UI  
 						System.Windows.Application.Current.Dispatcher.Invoke(() =>
 						{

@@ -214,9 +214,8 @@ namespace Talberio.Scada.UI.viewModel.OutStoreInfo
             {
                 try
                 {
-                    // The format repeats the seconds field ("ss.ss"), so 14:05:09 is shown as
-                    // "14:05:09.09"; lines sort as plain strings.
-                    string logMessage = string.Format("{0} ==> {1}", DateTime.Now.ToString("HH:mm:ss.ss"), message);
+                    // The time carries milliseconds, so 14:05:09.250 is shown as "14:05:09.250".
+                    string logMessage = string.Format("{0} ==> {1}", DateTime.Now.ToString("HH:mm:ss.fff"), message);
                     // 确保线程安全地修改共享资源
                     lock (listItems)
                     {
@@ -230,9 +229,9 @@ namespace Talberio.Scada.UI.viewModel.OutStoreInfo
 
                         // 返回排序后的结果
                         List<object> orderedList = null;
-                        // Sorting whole lines puts the newest time first, but only within one day,
-                        // because the text starts with HH:mm:ss.
-                        orderedList = listItems.OrderByDescending(x => x).ToList();
+                        // Lines are added in time order, so reversing them puts the newest first,
+                        // across midnight too.
+                        orderedList = listItems.Reverse().ToList();
 
                         // 更新UI绑定
                         Application.Current.Dispatcher.Invoke(() =>
@@ -288,7 +287,7 @@ namespace Talberio.Scada.UI.viewModel.OutStoreInfo
                      // calling this twice on the same object would look up the name again.
                      taskInfo.materialType = outStoreBusiness.GetMaterialName(taskInfo.materialType);
                      taskItems.Add(taskInfo);
-                     OutstoreTask = taskItems;
+                     OutstoreTask = taskItems.OrderBy(x => x.createTime);
                  });
             }
             catch (Exception ex)
