@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Dapper;
+using HighWayIot.Config;
 using HighWayIot.Repository.database;
 using Microsoft.Data.Sqlite;
 using Talberio.Scada.Model.domain;
@@ -21,7 +22,8 @@ namespace HighWayIot.Repository.service.Impl
         {
             using (SqliteConnection connection = SqliteContext.Instance.GetConnection())
             {
-                return connection.Query<BaseMaterialInfo>("SELECT * FROM BASE_MATERIAL_INFO WHERE MATERIAL_SUBCLASS IN ('200', '500') ORDER BY MATERIAL_CODE").ToList();
+                return connection.Query<BaseMaterialInfo>("SELECT * FROM BASE_MATERIAL_INFO WHERE MATERIAL_SUBCLASS IN @subclasses ORDER BY MATERIAL_CODE",
+                    new { subclasses = new[] { AppConfig.Instance.shellMaterialType, AppConfig.Instance.linerMaterialType } }).ToList();
             }
         }
     }
