@@ -244,7 +244,7 @@ namespace Talberio.Scada.Tests
             Task loop = Task.Run(() => plans.AutomaticDownpass());
             try
             {
-                Assert.True(WaitFor(() => ExecutePlans()[0].executeStatus == 2));
+                Assert.True(WaitFor(() => ExecutePlans()[0].executeStatus == 2 && OutTasks().Count == 2));
                 Assert.Equal(2, OutTasks().Count);
                 outStore.UpdatePlanInfo(code);
                 Assert.True(WaitFor(() => loop.IsCompleted));

@@ -70,7 +70,7 @@ namespace Talberio.Scada.Tests
                 using (TcpClient linerScanner = Scanner(Config.linerHikRobotIp))
                 {
                     Send(linerScanner, Barcode("L000000001", 2));
-                    Assert.True(WaitFor(() => TaskOf(Liner, 1) != null));
+                    Assert.True(WaitFor(() => TaskOf(Liner, 1)?.taskStatus == 2));
                 }
             }
             finally
